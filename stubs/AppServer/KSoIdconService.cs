@@ -53,6 +53,11 @@ namespace AppServer
             }
         }
 
+        private static object Scalar(string sql, params object[] values)
+        {
+            return Run(sql, values).Select(r => r[0]).FirstOrDefault();
+        }
+
         private static string Quote(string name)
         {
             return "\"" + (name ?? "").Replace("\"", "\"\"") + "\"";
@@ -146,15 +151,14 @@ namespace AppServer
         public void BuscarPathProgramaArreglo(object[] pArrPrograma, string pStParams, string pStTipUsua, string pStCodUsua, out object[] pDataOUT)
         {
             CheckLogin();
-            pDataOUT = pArrPrograma.Select(p => Run("SELECT RUTA FROM PROGRAMAS WHERE CODIGO = ?", p)
-                .Select(r => r[0]).FirstOrDefault() ?? "").ToArray();
+            pDataOUT = pArrPrograma.Select(p => Scalar("SELECT RUTA FROM PROGRAMAS WHERE CODIGO = ?", p) ?? "").ToArray();
         }
 
         public int GenerarRMT(object[] pDataIN)
         {
             CheckLogin();
             Run("INSERT INTO RMT (EMPRESA, USUARIO, DATOS) VALUES (?, ?, ?)", company, user, string.Join("\t", pDataIN));
-            return Convert.ToInt32(Run("SELECT COUNT(*) FROM RMT WHERE EMPRESA IS ?", company)[0][0]);
+            return Convert.ToInt32(Scalar("SELECT COUNT(*) FROM RMT WHERE EMPRESA IS ?", company));
         }
 
         public object AS_GetProviderNames()
@@ -215,8 +219,8 @@ namespace AppServer
         {
             CheckLogin();
             string sql = Item(Data, 0) as string;
-            return string.IsNullOrEmpty(sql) ? Run("SELECT COUNT(*) FROM " + Quote(ProviderName))[0][0]
-                : Run(sql, Data.Skip(1).ToArray()).Select(r => r[0]).FirstOrDefault();
+            return string.IsNullOrEmpty(sql) ? Scalar("SELECT COUNT(*) FROM " + Quote(ProviderName))
+                : Scalar(sql, Data.Skip(1).ToArray());
         }
     }
 }
