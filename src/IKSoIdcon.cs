@@ -335,6 +335,10 @@ namespace KSoIdconBD
         {
             g_valueA = valueA;
             g_valueB = valueB;
+            if (com != null)
+            {
+                ((IClientChannel)com).Abort();
+            }
             com = new ServiceWrapper<IKSoIdconWCF>(valueA, valueB).Channel;
         }
 
