@@ -582,14 +582,10 @@ namespace KSoIdconBD
             }
             catch (TimeoutException TOE)
             {
-                // A timeout is retried after a fresh login here, unlike most other methods, so a
-                // statement may run twice if the first call reached the server before timing out.
+                // The statement may have reached the server before the timeout, so it is not sent
+                // again; the channel is rebuilt and the login replayed for the next call.
                 InicializaServer();
-                object[] SourceArray = (object[])pDataIN;
-                object[] pDataOUT2;
-                int v_IntRet = com.EjecutarSQL(SourceArray, out pDataOUT2, out pStError);
-                pDataOUT = pDataOUT2;
-                return v_IntRet;
+                throw new COMException(TOE.GetType().FullName + "  " + Message);
             }
             catch (Exception EX)
             {

@@ -2,10 +2,14 @@ using System;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Runtime.InteropServices;
 using System.ServiceModel;
 using System.Text;
+using System.Threading;
+using System.Threading.Tasks;
 using KSoIdconBD;
+using Mono.Data.Sqlite;
 using Xunit;
 
 namespace KSoIdconBD.Tests
@@ -60,6 +64,20 @@ namespace KSoIdconBD.Tests
             return (object[])rows;
         }
 
+        /// <summary>
+        /// Gives the client's channel a one-second timeout and locks the database for two seconds,
+        /// so the server runs the client's next write only after the client has timed out.
+        /// </summary>
+        private void DelayServerPastTimeout(KSoIdcon client)
+        {
+            object channel = typeof(KSoIdcon).GetField("com", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(client);
+            ((IContextChannel)channel).OperationTimeout = TimeSpan.FromSeconds(1);
+            var connection = new SqliteConnection("Data Source=" + database + ";Enlist=N");
+            connection.Open();
+            new SqliteCommand("BEGIN EXCLUSIVE", connection).ExecuteNonQuery();
+            Task.Delay(2000).ContinueWith(t => connection.Dispose());
+        }
+
         private static string Text(object packet)
         {
             return Encoding.UTF8.GetString((byte[])packet);
@@ -88,6 +106,10 @@ namespace KSoIdconBD.Tests
             string error;
             Assert.Equal(1, client.EjecutarSQL(new object[] { "SELECT * FROM NADA" }, out rows, out error));
             Assert.Contains("NADA", error);
+            DelayServerPastTimeout(client);
+            Assert.Throws<COMException>(() => client.EjecutarSQL(new object[] { "INSERT INTO T VALUES ('y', 3)" }, out rows, out error));
+            Thread.Sleep(2000);
+            Assert.Equal(new object[] { "x\t2", "y\t3" }, Sql(client, "SELECT A, B FROM T"));
         }
 
         [Fact]
@@ -211,6 +233,11 @@ namespace KSoIdconBD.Tests
             var client = Login();
             server.Close();
             server = AppServer.Program.Start(port, database);
+            // Mono reports the dropped connection as a timeout, so the statement is not sent again
+            // and the next call runs on the rebuilt channel with the login replayed.
+            object rows;
+            string error;
+            Assert.Throws<COMException>(() => client.EjecutarSQL(new object[] { "SELECT 1" }, out rows, out error));
             Assert.Equal(new object[] { "1" }, Sql(client, "SELECT 1"));
         }
 
