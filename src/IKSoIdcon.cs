@@ -104,17 +104,10 @@ namespace KSoIdconBD
             }
             catch (TimeoutException TOE)
             {
+                // The delta may have reached the server before the timeout, so it is not sent
+                // again; the channel is rebuilt and the login replayed for the next call.
                 InicializaServer();
-                object v_lstr = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-
-                if (v_lstr == null)
-                {
-                    return System.DBNull.Value;
-                }
-                else
-                {
-                    return v_lstr;
-                }
+                throw new COMException(TOE.GetType().FullName + Message);
             }
             catch (Exception EX)
             {

@@ -137,6 +137,10 @@ namespace KSoIdconBD.Tests
             Assert.Equal(1, errors);
             Assert.Equal("1\tc", Text(refused));
             Assert.Equal(new object[] { "1\ta", "2\tb", "3\td" }, Sql(client, "SELECT * FROM T ORDER BY A"));
+            DelayServerPastTimeout(client);
+            Assert.Throws<COMException>(() => client.AS_ApplyUpdates("T", Encoding.UTF8.GetBytes("4\te"), -1, out errors, ref owner));
+            Thread.Sleep(2000);
+            Assert.Equal(new object[] { "4\te" }, Sql(client, "SELECT * FROM T WHERE A = '4'"));
         }
 
         [Fact]
