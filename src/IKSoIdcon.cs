@@ -11,7 +11,7 @@ namespace KSoIdconBD
     [Guid("F1818078-9FDC-407C-83B6-04462236492A")]
     public interface IKSoIdcon
     {
-        void Set_Appserver(string valueA, string valueB);
+        void Set_Appserver(string host, string port);
         int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError);
         int Generic(object pDataIN, out object pDataOUT);
         DateTime BuscarFechaServidor();
@@ -33,8 +33,8 @@ namespace KSoIdconBD
         private object g_data_in;
         private object g_data_out;
         private string g_Txterror;
-        private string g_valueA;
-        private string g_valueB;
+        private string g_host;
+        private string g_port;
 
         #region Private Method
         /// <summary>
@@ -45,7 +45,7 @@ namespace KSoIdconBD
         private void InicializaServer()
         {
             //Se inicializa el WCF
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_host, g_port);
 
             // ProgramLogin reports channel and timeout failures by returning 0, not 1, so only a
             // login the service itself rejects with 1 stops the reconnect here; a dead channel
@@ -324,15 +324,15 @@ namespace KSoIdconBD
         /// <summary>
         /// Funcion que regenera el channel del WCF
         /// </summary>
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string host, string port)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_host = host;
+            g_port = port;
             if (com != null)
             {
                 ((IClientChannel)com).Abort();
             }
-            com = new ServiceWrapper<IKSoIdconWCF>(valueA, valueB).Channel;
+            com = new ServiceWrapper<IKSoIdconWCF>(host, port).Channel;
         }
 
         public int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError)
