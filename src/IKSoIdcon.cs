@@ -358,13 +358,13 @@ namespace KSoIdconBD
             {
                 // The out value is set to boxed 0 rather than null so the COM side still receives
                 // a variant.
-                p_data_out = (object)0;
+                p_data_out = 0;
                 p_txtError = COE.Message;
                 return 0;
             }
             catch (TimeoutException TOE)
             {
-                p_data_out = (object)0;
+                p_data_out = 0;
                 p_txtError = TOE.Message;
                 return 0;
             }
@@ -420,8 +420,7 @@ namespace KSoIdconBD
 
             try
             {
-                DateTime v_FecSrv = com.BuscarFechaServidor();
-                return v_FecSrv;            
+                return com.BuscarFechaServidor();
             }
 
             catch (FaultException FE)
@@ -500,8 +499,7 @@ namespace KSoIdconBD
             try
             {
                 object[] SourceArray = (object[])pDataIN;
-                int v_IntRet = com.GenerarRMT(SourceArray);
-                return v_IntRet;            
+                return com.GenerarRMT(SourceArray);
             }
             catch (FaultException FE)
             {
